@@ -157,6 +157,7 @@ namespace OC_OSOutlookAdd_In
 			adxRibbonButton_SigCheck.ImageTransparentColor = System.Drawing.Color.Transparent;
 			adxRibbonButton_SigCheck.Ribbons = ADXRibbons.msrOutlookMailRead;
 			adxRibbonButton_SigCheck.Size = ADXRibbonXControlSize.Large;
+			adxRibbonButton_SigCheck.OnClick += new ADXRibbonOnAction_EventHandler(adxRibbonButton_SigCheck_OnClick);
 			// 
 			// adxRibbonGroup_OC
 			// 
@@ -243,6 +244,7 @@ namespace OC_OSOutlookAdd_In
 			adxRibbonButton_AttmSign.ImageTransparentColor = System.Drawing.Color.Transparent;
 			adxRibbonButton_AttmSign.Ribbons = ADXRibbons.msrOutlookMailCompose;
 			adxRibbonButton_AttmSign.Size = ADXRibbonXControlSize.Large;
+			adxRibbonButton_AttmSign.OnClick += new ADXRibbonOnAction_EventHandler(adxRibbonButton_AttmSign_OnClick);
 			// 
 			// AddinModule
 			// 
@@ -540,6 +542,104 @@ namespace OC_OSOutlookAdd_In
             finally
             {
                 // The COM reference to the mail item is released as soon as the handler returns.
+                if (mailItem != null) Marshal.ReleaseComObject(mailItem);
+            }
+        }
+
+        /// <summary>
+        /// Shows the verification reports for the attachments of the current e-mail.
+        /// </summary>
+        private void adxRibbonButton_SigCheck_OnClick(object sender, IRibbonControl control, bool pressed)
+        {
+            Microsoft.Office.Interop.Outlook.MailItem mailItem = null;
+            try
+            {
+                Microsoft.Office.Interop.Outlook.Application outlookApplication = new Microsoft.Office.Interop.Outlook.Application();
+                Microsoft.Office.Interop.Outlook.Inspector inspector = outlookApplication.ActiveInspector();
+                mailItem = (Microsoft.Office.Interop.Outlook.MailItem)inspector.CurrentItem;
+                new VerifyDialog(mailItem).ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("cannot verify files" + ex);
+                MessageBox.Show("Beim Überprüfen der Signaturen ist folgender Fehler aufgetreten\n" + ex.Message,
+                                "Fehler beim Überprüfen", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                if (mailItem != null) Marshal.ReleaseComObject(mailItem);
+            }
+        }
+
+        /// <summary>
+        /// Signs the attachments of the current e-mail and puts the signed files into the mail in
+        /// their place.
+        /// </summary>
+        private void adxRibbonButton_AttmSign_OnClick(object sender, IRibbonControl control, bool pressed)
+        {
+            Microsoft.Office.Interop.Outlook.MailItem mailItem = null;
+            string tempPath = Path.Combine(Path.GetTempPath(), "zalritec", "sign");
+            try
+            {
+                //get current mailitem
+                Microsoft.Office.Interop.Outlook.Application outlookApplication = new Microsoft.Office.Interop.Outlook.Application();
+                Microsoft.Office.Interop.Outlook.Inspector inspector = outlookApplication.ActiveInspector();
+                mailItem = (Microsoft.Office.Interop.Outlook.MailItem)inspector.CurrentItem;
+                if (mailItem.Attachments.Count == 0)
+                {
+                    MessageBox.Show("Es sind keine Anhänge vorhanden.");
+                    return;
+                }
+
+                Logger.Log("start signing");
+                if (!System.IO.Directory.Exists(tempPath))
+                {
+                    System.IO.Directory.CreateDirectory(tempPath);
+                }
+                OfficeSignerParameter paramsign = new OfficeSignerParameter();
+                paramsign.mode = Mode.sign;
+                foreach (Microsoft.Office.Interop.Outlook.Attachment itemAtt in mailItem.Attachments)
+                {
+                    Logger.Log("save attachment " + itemAtt.FileName + " as tempfile");
+                    SignatureFile sf = new SignatureFile();
+                    sf.path = Path.Combine(tempPath, Path.GetFileName(itemAtt.FileName));
+                    sf.mode = Mode.sign;
+                    itemAtt.SaveAsFile(sf.path);
+                    paramsign.file.Add(sf);
+                }
+                // The result file must exist, even empty, before the signer is called.
+                paramsign.resultfile.path = Path.Combine(tempPath, "osresult.xml");
+                File.Create(paramsign.resultfile.path).Close();
+
+                Logger.Log("call office signer");
+                SignatureResult signatureResult = osTools.CallOfficeSigner(paramsign);
+                foreach (ResultFile rf in signatureResult.file)
+                {
+                    // Only files with an outpath were signed; they replace the attachment of the
+                    // same name.
+                    if (rf.outpath == null) continue;
+                    foreach (Microsoft.Office.Interop.Outlook.Attachment itemAtt in mailItem.Attachments)
+                    {
+                        if (itemAtt.FileName == Path.GetFileName(rf.path))
+                        {
+                            Logger.Log("replace attachment " + itemAtt.FileName + " by " + rf.outpath);
+                            itemAtt.Delete();
+                            mailItem.Attachments.Add(rf.outpath);
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("cannot sign files" + ex);
+                MessageBox.Show("Beim Signieren der Anhänge ist folgender Fehler aufgetreten\n" + ex.Message,
+                                "Fehler beim Signieren", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                Logger.Log("clean up");
+                Tools.DeleteFolder(tempPath);
                 if (mailItem != null) Marshal.ReleaseComObject(mailItem);
             }
         }

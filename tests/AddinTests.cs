@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using AddinExpress.MSO;
+using Microsoft.Win32;
+using OC_OSOutlookAdd_In;
+using OutlookHost;
+using Xunit;
+
+// The tests share the registry and Windows Forms, so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace OC_OSOutlookAdd_In.Tests
+{
+    /// <summary>
+    /// The jobs of the add-in as the stand-in Outlook (OutlookHost) registers, loads and shows it.
+    /// </summary>
+    public class AddinTests
+    {
+        private const string SettingsKey = @"Software\Zalritec\OC_OSOutlookAdd_In";
+
+        [Fact]
+        public void RegisterLoadsModuleWithThreeTabsAndUnregisterRemovesIt()
+        {
+            string dll = typeof(AddinModule).Assembly.Location;
+            Program.Register(dll, true);
+            AddinModule module = Assert.IsType<AddinModule>(Assert.Single(Program.LoadAddins()));
+            Assert.Equal(3, module.GetContainer().Components.OfType<ADXRibbonTab>().Count());
+
+            Program.Register(dll, false);
+            Assert.Empty(Program.LoadAddins());
+        }
+
+        [Fact]
+        public void KonfigurationStoresBothSwitchesAndShowsThemAgain()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
+            using (HostWindow explorer = Show(ADXRibbons.msrOutlookExplorer, null))
+            {
+                OnDialog<OCOS_Configuration>(dialog =>
+                {
+                    foreach (CheckBox box in dialog.Controls.OfType<CheckBox>()) box.Checked = true;
+                    FindButton(dialog, "OK").PerformClick();
+                });
+                FindButton(explorer, "Konfiguration").PerformClick();
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SettingsKey))
+                {
+                    Assert.Equal("True", key.GetValue("use_OS"));
+                    Assert.Equal("True", key.GetValue("use_OC"));
+                }
+
+                bool[] shown = null;
+                OnDialog<OCOS_Configuration>(dialog =>
+                {
+                    shown = dialog.Controls.OfType<CheckBox>().Select(box => box.Checked).ToArray();
+                    FindButton(dialog, "Abbrechen").PerformClick();
+                });
+                FindButton(explorer, "Konfiguration").PerformClick();
+                Assert.Equal(new[] { true, true }, shown);
+            }
+        }
+
+        [Fact]
+        public void InspectorActivationSetsReadTabFromSettingsToolsAndAttachments()
+        {
+            SetSwitches();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalritec\Cryptor")) key.SetValue("Folder", Path.GetTempPath());
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalritec\Officesigner")) key.SetValue("Folder", Path.GetTempPath());
+
+            using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf.encrypted", "b.txt")))
+            {
+                Assert.True(FindButton(read, "Anhänge entschlüsseln").Enabled);
+                Assert.True(FindButton(read, "Signaturen überprüfen").Enabled);
+            }
+            using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf", "b.txt")))
+            {
+                Assert.False(FindButton(read, "Anhänge entschlüsseln").Enabled);
+            }
+
+            Registry.CurrentUser.DeleteSubKeyTree(SettingsKey);
+            using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf.encrypted")))
+            {
+                Assert.Null(FindButton(read, "Signaturen überprüfen"));
+            }
+        }
+
+        internal static void SetSwitches()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+            {
+                key.SetValue("use_OS", "True");
+                key.SetValue("use_OC", "True");
+            }
+        }
+
+        /// <summary>
+        /// A mail of the stand-in Outlook: a new folder holding one file per attachment name.
+        /// </summary>
+        internal static string Mail(params string[] attachments)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            foreach (string name in attachments) File.WriteAllText(Path.Combine(folder, name), "Inhalt von " + name);
+            return folder;
+        }
+
+        /// <summary>
+        /// Registers the add-in and shows a window of the stand-in Outlook with it loaded.
+        /// </summary>
+        internal static HostWindow Show(ADXRibbons ribbon, string mailFolder)
+        {
+            Program.Register(typeof(AddinModule).Assembly.Location, true);
+            HostWindow window = new HostWindow(Program.LoadAddins(), ribbon, mailFolder);
+            window.Show();
+            Application.DoEvents();
+            return window;
+        }
+
+        internal static Button FindButton(Control parent, string text)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                Button found = control as Button;
+                if (found != null && found.Text == text) return found;
+                found = FindButton(control, text);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Runs answer on the next open dialog of type T, from the dialog's own message loop.
+        /// </summary>
+        internal static void OnDialog<T>(Action<T> answer) where T : Form
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (dialog == null) return;
+                timer.Dispose();
+                answer(dialog);
+            };
+            timer.Start();
+        }
+    }
+}

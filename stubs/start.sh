@@ -1,11 +1,13 @@
 #!/usr/bin/env bash
-# Builds the add-in with the stand-in Outlook, registers the add-in and starts the stand-in
-# Outlook with it loaded. Arguments go to the stand-in Outlook: none (explorer window),
-# "read <mail folder>" or "compose <mail folder>".
+# Builds the add-in with the stand-in Outlook and the stand-in tools, installs the tools,
+# registers the add-in and starts the stand-in Outlook with it loaded. Arguments go to the
+# stand-in Outlook: none (explorer window), "read <mail folder>" or "compose <mail folder>".
 set -e
 cd "$(dirname "$0")/.."
 dotnet build src -nologo -v q
+dotnet build stubs/Cryptor -nologo -v q
 out=src/bin/Debug/net48
 export MONO_IOMAP=all
+mono stubs/Cryptor/bin/Debug/net48/encrypt.exe /install
 mono $out/Outlook.exe /regserver $out/OC_OSOutlookAdd_In.dll
 exec mono $out/Outlook.exe "$@"

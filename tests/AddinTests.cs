@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -82,6 +83,45 @@ namespace OC_OSOutlookAdd_In.Tests
             using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf.encrypted")))
             {
                 Assert.Null(FindButton(read, "Signaturen überprüfen"));
+            }
+        }
+
+        [Fact]
+        public void EncryptedAttachmentsDecryptToTheirOriginalBytesAndDamagedOnesFail()
+        {
+            Install("Cryptor", "encrypt.exe");
+            string mail = Mail("a.pdf", "b.txt");
+            using (HostWindow compose = Show(ADXRibbons.msrOutlookMailCompose, mail))
+            {
+                FindButton(compose, "Anhänge verschlüsseln").PerformClick();
+                Assert.Equal(2, Application.OpenForms.OfType<EncryptDialog>().Single().Controls.OfType<ListView>().Single().Items.Count);
+                Application.OpenForms.OfType<EncryptDialog>().Single().Close();
+            }
+            string[] files = Directory.GetFiles(mail).OrderBy(name => name).ToArray();
+            Assert.Equal(new[] { "a.pdf.encrypted", "b.txt.encrypted" }, files.Select(Path.GetFileName));
+            Assert.DoesNotContain("Inhalt", File.ReadAllText(files[0]));
+
+            OfficeCryptorParameter param = new OfficeCryptorParameter();
+            param.file.Add(new ParamFile { path = files[0] });
+            Assert.True(new OfficeCryptorTools().Decrypt(param));
+            Assert.Equal("Inhalt von a.pdf", File.ReadAllText(Path.Combine(mail, "a.pdf")));
+
+            byte[] damaged = File.ReadAllBytes(files[1]);
+            damaged[damaged.Length - 1] ^= 1;
+            File.WriteAllBytes(files[1], damaged);
+            param.file[0].path = files[1];
+            Assert.False(new OfficeCryptorTools().Decrypt(param));
+        }
+
+        /// <summary>
+        /// Runs the /install of a stand-in tool from its build folder beside this one.
+        /// </summary>
+        internal static void Install(string project, string program)
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("stubs", project, "bin"));
+            using (Process install = Process.Start(Path.Combine(folder, program), "/install"))
+            {
+                install.WaitForExit();
             }
         }
 

@@ -113,7 +113,8 @@ namespace OC_OSOutlookAdd_In
 							attachments[i].Delete();
 							this.currentMailItem.Attachments.Add(encrFile);
 							ListViewItem item = new ListViewItem {
-								Text = System.IO.Path.GetFileName(encrFile)
+								Text = System.IO.Path.GetFileName(encrFile),
+								UseItemStyleForSubItems = false
 							};
 							item.SubItems.Add(new ListViewItem.ListViewSubItem(item, "Anhang wurde verschlüsselt.") {
 								ForeColor = Color.Green

@@ -220,6 +220,7 @@ namespace OC_OSOutlookAdd_In
 						ListViewItem item = new ListViewItem {
 							ImageIndex = 3
 						};
+						item.UseItemStyleForSubItems = false;
 						string text = "Keine signierten Dateien gefunden";
 						ListViewItem.ListViewSubItem item2 = new ListViewItem.ListViewSubItem(item, text) {
 							ForeColor = Color.OrangeRed
@@ -240,6 +241,7 @@ namespace OC_OSOutlookAdd_In
 									Text = System.IO.Path.GetFileName(verification.document.name),
 									ImageIndex = 1
 								};
+								item3.UseItemStyleForSubItems = false;
 								string paramName = "";
 								// Each flag counts as passed only when it equals "true" in any
 								// case. A null flag throws, and the outer catch closes the dialog.
@@ -270,6 +272,7 @@ namespace OC_OSOutlookAdd_In
 								Text = System.IO.Path.GetFileName(verification.document.name),
 								ImageIndex = 0
 							};
+							item4.UseItemStyleForSubItems = false;
 							// A valid signature that uses an outdated hash algorithm gets the
 							// warning icon instead of the okay icon.
 							if (this.osTools.ContainsUnsecureHashAlgos(verification))

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -66,8 +67,8 @@ namespace OC_OSOutlookAdd_In.Tests
         public void InspectorActivationSetsReadTabFromSettingsToolsAndAttachments()
         {
             SetSwitches();
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalritec\Cryptor")) key.SetValue("Folder", Path.GetTempPath());
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zalritec\Officesigner")) key.SetValue("Folder", Path.GetTempPath());
+            Tool("Cryptor", "encrypt.exe", "/install");
+            Tool("Signer", "Officesigner.exe", "/install");
 
             using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf.encrypted", "b.txt")))
             {
@@ -89,7 +90,7 @@ namespace OC_OSOutlookAdd_In.Tests
         [Fact]
         public void EncryptedAttachmentsDecryptToTheirOriginalBytesAndDamagedOnesFail()
         {
-            Install("Cryptor", "encrypt.exe");
+            Tool("Cryptor", "encrypt.exe", "/install");
             string mail = Mail("a.pdf", "b.txt");
             using (HostWindow compose = Show(ADXRibbons.msrOutlookMailCompose, mail))
             {
@@ -113,15 +114,45 @@ namespace OC_OSOutlookAdd_In.Tests
             Assert.False(new OfficeCryptorTools().Decrypt(param));
         }
 
+        [Fact]
+        public void SignedAttachmentsVerifyAndChangedOrSha1SignedOnesAreFlagged()
+        {
+            Tool("Signer", "Officesigner.exe", "/install");
+            string mail = Mail("a.pdf", "b.txt");
+            using (HostWindow compose = Show(ADXRibbons.msrOutlookMailCompose, mail))
+            {
+                FindButton(compose, "Anhänge signieren").PerformClick();
+            }
+            string changed = Path.Combine(mail, "b.txt");
+            File.WriteAllText(changed, File.ReadAllText(changed).Replace("Inhalt", "Gehalt"));
+            File.WriteAllText(Path.Combine(mail, "c.txt"), "Inhalt von c.txt");
+            Tool("Signer", "Officesigner.exe", "/sign sha1 \"" + Path.Combine(mail, "c.txt") + "\"");
+
+            OfficeSignerParameter param = new OfficeSignerParameter { mode = Mode.verify_protocol };
+            foreach (string file in Directory.GetFiles(mail).OrderBy(name => name))
+            {
+                param.file.Add(new SignatureFile { path = file, mode = Mode.verify_protocol });
+            }
+            param.resultfile.path = Path.Combine(Mail(), "osresult.xml");
+            File.Create(param.resultfile.path).Close();
+            OfficeSignerTools osTools = new OfficeSignerTools();
+            List<verification> reports = osTools.GetVerificationReport(osTools.CallOfficeSigner(param));
+
+            Assert.Equal(new[] { "SUCCESS", "FAILURE", "SUCCESS" }, reports.Select(report => report.summary.status));
+            Assert.Equal("false", reports[1].summary.validations.integrity);
+            Assert.False(osTools.ContainsUnsecureHashAlgos(reports[0]));
+            Assert.True(osTools.ContainsUnsecureHashAlgos(reports[2]));
+        }
+
         /// <summary>
-        /// Runs the /install of a stand-in tool from its build folder beside this one.
+        /// Runs a stand-in tool from its build folder beside this one and waits for it.
         /// </summary>
-        internal static void Install(string project, string program)
+        internal static void Tool(string project, string program, string arguments)
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("stubs", project, "bin"));
-            using (Process install = Process.Start(Path.Combine(folder, program), "/install"))
+            using (Process tool = Process.Start(Path.Combine(folder, program), arguments))
             {
-                install.WaitForExit();
+                tool.WaitForExit();
             }
         }
 

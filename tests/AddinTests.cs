@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using AddinExpress.MSO;
 using Microsoft.Win32;
-using OC_OSOutlookAdd_In;
 using OutlookHost;
 using Xunit;
 
@@ -66,10 +65,19 @@ namespace OC_OSOutlookAdd_In.Tests
         [Fact]
         public void InspectorActivationSetsReadTabFromSettingsToolsAndAttachments()
         {
-            SetSwitches();
             Tool("Cryptor", "encrypt.exe", "/install");
             Tool("Signer", "Officesigner.exe", "/install");
+            Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
+            using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf.encrypted")))
+            {
+                Assert.Null(FindButton(read, "Signaturen überprüfen"));
+            }
 
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+            {
+                key.SetValue("use_OS", "True");
+                key.SetValue("use_OC", "True");
+            }
             using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf.encrypted", "b.txt")))
             {
                 Assert.True(FindButton(read, "Anhänge entschlüsseln").Enabled);
@@ -78,12 +86,6 @@ namespace OC_OSOutlookAdd_In.Tests
             using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf", "b.txt")))
             {
                 Assert.False(FindButton(read, "Anhänge entschlüsseln").Enabled);
-            }
-
-            Registry.CurrentUser.DeleteSubKeyTree(SettingsKey);
-            using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, Mail("a.pdf.encrypted")))
-            {
-                Assert.Null(FindButton(read, "Signaturen überprüfen"));
             }
         }
 
@@ -153,15 +155,6 @@ namespace OC_OSOutlookAdd_In.Tests
             using (Process tool = Process.Start(Path.Combine(folder, program), arguments))
             {
                 tool.WaitForExit();
-            }
-        }
-
-        internal static void SetSwitches()
-        {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
-            {
-                key.SetValue("use_OS", "True");
-                key.SetValue("use_OC", "True");
             }
         }
 

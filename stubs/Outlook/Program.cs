@@ -6,7 +6,6 @@
 //   Outlook.exe compose <mail folder> shows a mail-compose window for the mail
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;

@@ -8,7 +8,7 @@ dotnet build src -nologo -v q
 dotnet build stubs/Cryptor -nologo -v q
 dotnet build stubs/Signer -nologo -v q
 out=src/bin/Debug/net48
-export MONO_IOMAP=all
+export MONO_IOMAP=all MONO_REGISTRY_PATH=$HOME/.mono/registry
 mono stubs/Cryptor/bin/Debug/net48/encrypt.exe /install
 mono stubs/Signer/bin/Debug/net48/Officesigner.exe /install
 mono $out/Outlook.exe /regserver $out/OC_OSOutlookAdd_In.dll

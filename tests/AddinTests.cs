@@ -155,6 +155,7 @@ namespace OC_OSOutlookAdd_In.Tests
             using (Process tool = Process.Start(Path.Combine(folder, program), arguments))
             {
                 tool.WaitForExit();
+                Assert.Equal(0, tool.ExitCode);
             }
         }
 

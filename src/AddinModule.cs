@@ -307,6 +307,7 @@ namespace OC_OSOutlookAdd_In
 		{
 			OCOS_Configuration config = new OCOS_Configuration();
 			config.ShowDialog();
+			config.Dispose();
 		}
 
 		/// <summary>
@@ -334,6 +335,7 @@ namespace OC_OSOutlookAdd_In
                     // key or value throws here, and the catch below then hides the read tab.
                     useOs = key.GetValue("use_OS").ToString() == true.ToString();
                     useOc = key.GetValue("use_OC").ToString() == true.ToString();
+                    key.Close();
 
                     if (useOs)
                     {
@@ -459,7 +461,7 @@ namespace OC_OSOutlookAdd_In
                             string filePath = Path.Combine(Path.GetDirectoryName(pf.path), decrFileName);
                             Logger.Log("save decrypted file " + pf.path + " to " + Path.Combine(fbDialog.SelectedPath, decrFileName));
                             // File.Move throws if the target already exists. The outer catch then
-                            // reports the error and skips the cleanup below.
+                            // reports the error, and the cleanup in finally still runs.
                             File.Move(filePath, Path.Combine(fbDialog.SelectedPath, decrFileName));
                         }
                     }
@@ -469,26 +471,6 @@ namespace OC_OSOutlookAdd_In
                         MessageBox.Show("Beim Entschlüsseln der Anhänge ist ein unerwarteter Fehler aufgetreten, bitte verständigen Sie den Support.",
                                         "Fehler beim Entschlüsseln", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
-                    // Cleanup failures are only logged, so a leftover file never turns a
-                    // successful decryption into an error message.
-                    Logger.Log("clean up");
-                    try
-                    {
-                        // Directory.Delete without recursion requires the folder to be empty,
-                        // hence the files are deleted first.
-                        foreach (string file in System.IO.Directory.GetFiles(Path.Combine(Path.GetTempPath(), "zalritec", "decrypt")))
-                        {
-                            File.Delete(file);
-                        }
-                        System.IO.Directory.Delete(Path.Combine(Path.GetTempPath(), "zalritec", "decrypt"));
-
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.Log("error delete folder " + Path.Combine(Path.GetTempPath(), "zalritec", "decrypt") + ex);
-
-                    }
-
                 }
             }
 			catch (Exception ex)
@@ -499,6 +481,25 @@ namespace OC_OSOutlookAdd_In
 			}
             finally
             {
+                // Cleanup failures are only logged, so a leftover file never turns a
+                // successful decryption into an error message.
+                Logger.Log("clean up");
+                try
+                {
+                    // Directory.Delete without recursion requires the folder to be empty,
+                    // hence the files are deleted first.
+                    foreach (string file in System.IO.Directory.GetFiles(Path.Combine(Path.GetTempPath(), "zalritec", "decrypt")))
+                    {
+                        File.Delete(file);
+                    }
+                    System.IO.Directory.Delete(Path.Combine(Path.GetTempPath(), "zalritec", "decrypt"));
+
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log("error delete folder " + Path.Combine(Path.GetTempPath(), "zalritec", "decrypt") + ex);
+
+                }
                 // Releases the COM reference to the mail item on every exit path, including after
                 // errors.
                 if(mailItem != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
@@ -557,7 +558,7 @@ namespace OC_OSOutlookAdd_In
                 Microsoft.Office.Interop.Outlook.Application outlookApplication = new Microsoft.Office.Interop.Outlook.Application();
                 Microsoft.Office.Interop.Outlook.Inspector inspector = outlookApplication.ActiveInspector();
                 mailItem = (Microsoft.Office.Interop.Outlook.MailItem)inspector.CurrentItem;
-                new VerifyDialog(mailItem).ShowDialog();
+                using (VerifyDialog dialog = new VerifyDialog(mailItem)) dialog.ShowDialog();
             }
             catch (Exception ex)
             {

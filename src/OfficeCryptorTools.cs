@@ -31,6 +31,11 @@ namespace OC_OSOutlookAdd_In
 
             Logger.Log("call encrypt.exe");
             OfficeCryptorInformation info = GetOfficeCryptorInformation();
+            if (info == null)
+            {
+                Logger.Log("no officecryptor found, return false");
+                return result;
+            }
 
 
             // Quotes keep a temp path with spaces as one argument.
@@ -77,6 +82,11 @@ namespace OC_OSOutlookAdd_In
 
             Logger.Log("call decrypt.exe");
             OfficeCryptorInformation info = GetOfficeCryptorInformation();
+            if (info == null)
+            {
+                Logger.Log("no officecryptor found, return false");
+                return result;
+            }
 
 
             string arg = "/paramfile=\"" + paramFile + "\"";

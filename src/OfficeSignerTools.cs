@@ -104,7 +104,7 @@ namespace OC_OSOutlookAdd_In
                 if (file.outpath != null)
                 {
                     Logger.Log("parse report " + file.outpath);
-                    result.Add(Tools.DeserializeXmlStringToObject<verification>(File.ReadAllText(file.outpath), Encoding.GetEncoding("ISO-8859-1")));
+                    result.Add(Tools.DeserializeXmlStringToObject<verification>(File.ReadAllText(file.outpath, Encoding.GetEncoding("ISO-8859-1")), Encoding.GetEncoding("ISO-8859-1")));
                 }
             }
 
@@ -143,6 +143,11 @@ namespace OC_OSOutlookAdd_In
         {
             Logger.Log("get officesigner information");
             OfficeSignerInformation info = GetOfficeSignerInformation();
+
+            if (info == null)
+            {
+                throw new ArgumentException("Officesigner ist nicht installiert!");
+            }
 
             Logger.Log("create process");
             string arg = "/paramfile=\"" + path + "\"";

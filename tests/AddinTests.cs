@@ -114,6 +114,32 @@ namespace OC_OSOutlookAdd_In.Tests
             File.WriteAllBytes(files[1], damaged);
             param.file[0].path = files[1];
             Assert.False(new OfficeCryptorTools().Decrypt(param));
+
+            // A file of the same name in the chosen folder stays, and no decrypted copy stays in temp.
+            string known = Guid.NewGuid() + ".pdf";
+            string kept = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), known);
+            File.WriteAllText(kept, "schon da");
+            string received = Mail();
+            File.Copy(files[0], Path.Combine(received, known + ".encrypted"));
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+            {
+                key.SetValue("use_OS", "True");
+                key.SetValue("use_OC", "True");
+            }
+            using (HostWindow read = Show(ADXRibbons.msrOutlookMailRead, received))
+            {
+                OnDialog<Form>(box => box.Close(), "Fehler beim Entschlüsseln");
+                OnDialog<Form>(folder => FindButton(folder, "OK").PerformClick(), "Browse For Folder");
+                FindButton(read, "Anhänge entschlüsseln").PerformClick();
+            }
+            Assert.Equal("schon da", File.ReadAllText(kept));
+            File.Delete(kept);
+            Assert.False(Directory.Exists(Path.Combine(Path.GetTempPath(), "zalritec", "decrypt")));
+
+            // Without the cryptor's key both calls fail instead of throwing.
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Zalritec\Cryptor");
+            Assert.False(new OfficeCryptorTools().Encrypt(param));
+            Assert.False(new OfficeCryptorTools().Decrypt(param));
         }
 
         [Fact]
@@ -195,14 +221,15 @@ namespace OC_OSOutlookAdd_In.Tests
         }
 
         /// <summary>
-        /// Runs answer on the next open dialog of type T, from the dialog's own message loop.
+        /// Runs answer on the next open dialog of type T (with the title, if one is given), from the
+        /// dialog's own message loop.
         /// </summary>
-        internal static void OnDialog<T>(Action<T> answer) where T : Form
+        internal static void OnDialog<T>(Action<T> answer, string title = null) where T : Form
         {
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
             {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => title == null || form.Text == title);
                 if (dialog == null) return;
                 timer.Dispose();
                 answer(dialog);

@@ -6,7 +6,6 @@ namespace OC_OSOutlookAdd_In
 	using System.ComponentModel;
 	using System.Drawing;
 	using System.IO;
-	using System.Runtime.CompilerServices;
 	using System.Text;
 	using System.Windows.Forms;
 
@@ -44,7 +43,7 @@ namespace OC_OSOutlookAdd_In
 				Logger.Log("save reports");
 				string path = "";
 				FolderBrowserDialog dialog = new FolderBrowserDialog();
-				SaveFileDialog dialog2 = new SaveFileDialog
+				SaveFileDialog saveDialog = new SaveFileDialog
 				{
 					Filter = "XML-Datei|*.xml"
 				};
@@ -65,9 +64,9 @@ namespace OC_OSOutlookAdd_In
 						// The report file takes the document's file name, not an .xml name. If
 						// that file already exists, the user can pick another name; cancelling
 						// that dialog overwrites the existing file.
-						if (File.Exists(System.IO.Path.Combine(path, System.IO.Path.GetFileName(verification.document.name))) && (dialog2.ShowDialog() == DialogResult.OK))
+						if (File.Exists(fileName) && (saveDialog.ShowDialog() == DialogResult.OK))
 						{
-							fileName = dialog2.FileName;
+							fileName = saveDialog.FileName;
 						}
 						File.WriteAllText(fileName, Tools.SerializeObjectToXmlString<verification>(verification, Encoding.UTF8));
 					}
@@ -101,7 +100,7 @@ namespace OC_OSOutlookAdd_In
 		private void InitializeComponent()
 		{
 			this.components = new Container();
-			ComponentResourceManager manager = new ComponentResourceManager(typeof(VerifyDialog));
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(VerifyDialog));
 			this.btn_OK = new Button();
 			this.btn_SaveReport = new Button();
 			this.lv_SignedAttachments = new ListView();
@@ -140,7 +139,7 @@ namespace OC_OSOutlookAdd_In
 			this.ch_FileName.Width = 266;
 			this.ch_Info.Text = "Informationen";
 			this.ch_Info.Width = 433;
-			this.imageList1.ImageStream = (ImageListStreamer) manager.GetObject("imageList1.ImageStream");
+			this.imageList1.ImageStream = (ImageListStreamer) resources.GetObject("imageList1.ImageStream");
 			this.imageList1.TransparentColor = Color.Transparent;
 			this.imageList1.Images.SetKeyName(0, "okay_16x16.png");
 			this.imageList1.Images.SetKeyName(1, "error_16x16.png");
@@ -168,10 +167,10 @@ namespace OC_OSOutlookAdd_In
 				if ((this.currentMailItem != null) && (this.currentMailItem.Attachments.Count > 0))
 				{
 					Logger.Log("get all attachments");
-					List<string> list = new List<string>();
+					List<string> fileNames = new List<string>();
 					foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in this.currentMailItem.Attachments)
 					{
-						list.Add(attachment.FileName);
+						fileNames.Add(attachment.FileName);
 					}
 					Logger.Log("create parameter object");
 					if (!Directory.Exists(System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"zalritec\verify")))
@@ -182,21 +181,21 @@ namespace OC_OSOutlookAdd_In
 					{
 						mode = Mode.verify_protocol
 					};
-					foreach (string str in list)
+					foreach (string fileName in fileNames)
 					{
-						Logger.Log("save attachment " + str + " as tempfile");
+						Logger.Log("save attachment " + fileName + " as tempfile");
 						SignatureFile file = new SignatureFile
 						{
-							path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"zalritec\verify", System.IO.Path.GetFileName(str)),
+							path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"zalritec\verify", System.IO.Path.GetFileName(fileName)),
 							mode = Mode.verify_protocol
 						};
 						// The attachment is found by file name. With duplicate names the first
 						// match is saved each time, to the same temp path.
-						foreach (Microsoft.Office.Interop.Outlook.Attachment attachment2 in this.currentMailItem.Attachments)
+						foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in this.currentMailItem.Attachments)
 						{
-							if (attachment2.FileName == str)
+							if (attachment.FileName == fileName)
 							{
-								attachment2.SaveAsFile(file.path);
+								attachment.SaveAsFile(file.path);
 								break;
 							}
 						}
@@ -221,11 +220,9 @@ namespace OC_OSOutlookAdd_In
 							ImageIndex = 3
 						};
 						item.UseItemStyleForSubItems = false;
-						string text = "Keine signierten Dateien gefunden";
-						ListViewItem.ListViewSubItem item2 = new ListViewItem.ListViewSubItem(item, text) {
+						item.SubItems.Add(new ListViewItem.ListViewSubItem(item, "Keine signierten Dateien gefunden") {
 							ForeColor = Color.OrangeRed
-						};
-						item.SubItems.Add(item2);
+						});
 						this.lv_SignedAttachments.Items.Add(item);
 						this.btn_SaveReport.Visible = false;
 					}
@@ -237,60 +234,58 @@ namespace OC_OSOutlookAdd_In
 							// no row. Statuses other than FAILURE and SUCCESS are never listed.
 							if ((verification.summary.checkprofile != "PDF") || (verification.summary.signaturecount != 0))
 							{
-								ListViewItem item3 = new ListViewItem {
+								ListViewItem failedItem = new ListViewItem {
 									Text = System.IO.Path.GetFileName(verification.document.name),
 									ImageIndex = 1
 								};
-								item3.UseItemStyleForSubItems = false;
-								string paramName = "";
+								failedItem.UseItemStyleForSubItems = false;
+								string errors = "";
 								// Each flag counts as passed only when it equals "true" in any
 								// case. A null flag throws, and the outer catch closes the dialog.
 								if (verification.summary.validations.integrity.ToLower() != "true")
 								{
-									paramName = paramName + " Fehler bei Integritätsprüfung;";
+									errors = errors + " Fehler bei Integritätsprüfung;";
 								}
 								if (verification.summary.validations.certchain.ToLower() != "true")
 								{
-									paramName = paramName + " Fehler in der Zertifikatskette;";
+									errors = errors + " Fehler in der Zertifikatskette;";
 								}
 								if (verification.summary.validations.revocation.ToLower() != "true")
 								{
-									paramName = paramName + " Zertifikat gesperrt;";
+									errors = errors + " Zertifikat gesperrt;";
 								}
-								ListViewItem.ListViewSubItem subItem = new ListViewItem.ListViewSubItem(item3, paramName) {
+								ListViewItem.ListViewSubItem subItem = new ListViewItem.ListViewSubItem(failedItem, errors) {
 									ForeColor = Color.Red
 								};
-								item3.SubItems.Add(subItem);
-								this.lv_SignedAttachments.Items.Add(item3);
+								failedItem.SubItems.Add(subItem);
+								this.lv_SignedAttachments.Items.Add(failedItem);
 							}
 						}
 						else if (verification.summary.status == "SUCCESS")
 						{
-							string str3;
-							ListViewItem.ListViewSubItem item5;
-							ListViewItem item4 = new ListViewItem {
+							ListViewItem.ListViewSubItem subItem;
+							ListViewItem validItem = new ListViewItem {
 								Text = System.IO.Path.GetFileName(verification.document.name),
 								ImageIndex = 0
 							};
-							item4.UseItemStyleForSubItems = false;
+							validItem.UseItemStyleForSubItems = false;
 							// A valid signature that uses an outdated hash algorithm gets the
 							// warning icon instead of the okay icon.
 							if (this.osTools.ContainsUnsecureHashAlgos(verification))
 							{
-								item4.ImageIndex = 3;
-								str3 = "ACHTUNG: Algorithmus gemäß SigG nicht mehr sicherheits geeignet";
-								item5 = new ListViewItem.ListViewSubItem(item4, str3) {
+								validItem.ImageIndex = 3;
+								subItem = new ListViewItem.ListViewSubItem(validItem, "ACHTUNG: Algorithmus gemäß SigG nicht mehr sicherheits geeignet") {
 									ForeColor = Color.OrangeRed
 								};
 							}
 							else
 							{
-								item5 = new ListViewItem.ListViewSubItem(item4, "Signatur ist gültig.") {
+								subItem = new ListViewItem.ListViewSubItem(validItem, "Signatur ist gültig.") {
 									ForeColor = Color.Green
 								};
 							}
-							item4.SubItems.Add(item5);
-							this.lv_SignedAttachments.Items.Add(item4);
+							validItem.SubItems.Add(subItem);
+							this.lv_SignedAttachments.Items.Add(validItem);
 						}
 					}
 					Logger.Log("cleanup");
@@ -298,9 +293,9 @@ namespace OC_OSOutlookAdd_In
 					// logged, so the list still shows.
 					try
 					{
-						foreach (string str4 in Directory.GetFiles(System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"zalritec\verify")))
+						foreach (string tempFile in Directory.GetFiles(System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"zalritec\verify")))
 						{
-							File.Delete(str4);
+							File.Delete(tempFile);
 						}
 						Directory.Delete(System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"zalritec\verify"));
 					}
@@ -315,9 +310,9 @@ namespace OC_OSOutlookAdd_In
 					base.Close();
 				}
 			}
-			catch (Exception exception2)
+			catch (Exception ex)
 			{
-				MessageBox.Show("Es gab einen Fehler bei der Verifikation: " + exception2.ToString());
+				MessageBox.Show("Es gab einen Fehler bei der Verifikation: " + ex.ToString());
 				base.Close();
 			}
 		}

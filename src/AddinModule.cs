@@ -4,8 +4,6 @@ using AddinExpress.MSO;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
-using System.Resources;
-using OC_OSOutlookAdd_In;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 
@@ -280,7 +278,7 @@ namespace OC_OSOutlookAdd_In
 			base.UninstallControls();
 		}
 
-		public static AddinModule CurrentInstance
+		public static new AddinModule CurrentInstance
 		{
 			get
 			{
@@ -375,14 +373,8 @@ namespace OC_OSOutlookAdd_In
                             }
                             if (encrAtt == 0)
                             {
-                                // Reached only while the button is enabled, so when no attachment
-                                // name matches, this negation always disables it. A mail without
-                                // encrypted attachments therefore gets no decrypt button.
-                                this.adxRibbonButton_Decrypt.Enabled = !this.adxRibbonButton_Decrypt.Enabled;
-                            }
-                            else
-                            {
-                                this.adxRibbonButton_Decrypt.Enabled = this.adxRibbonButton_Decrypt.Enabled;
+                                // A mail without encrypted attachments gets no decrypt button.
+                                this.adxRibbonButton_Decrypt.Enabled = false;
                             }
                         }
                     }

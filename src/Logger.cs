@@ -40,11 +40,9 @@ namespace OC_OSOutlookAdd_In
                 SW.WriteLine(dateTime.ToShortDateString() + " " + dateTime.ToShortTimeString() + "|" + methodName.PadRight(25) + message);
                 SW.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Write failures are swallowed so logging never throws.
-                string message2 = ex.Message;
-
             }
         }
     }

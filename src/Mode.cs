@@ -1,7 +1,6 @@
 namespace OC_OSOutlookAdd_In
 {
     using System;
-    using System.Xml.Serialization;
 
     /// <summary>
     /// Kennzeichnet die Krypto-Operation für die die Daten verwendet werden sollen.

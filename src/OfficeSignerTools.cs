@@ -68,8 +68,6 @@ namespace OC_OSOutlookAdd_In
         /// </summary>
         public SignatureResult CallOfficeSigner(OfficeSignerParameter param)
         {
-            SignatureResult result = null;
-
             Logger.Log("create parameter string");
             string pstr = Tools.SerializeObjectToXmlString(param, Encoding.GetEncoding("ISO-8859-1"));
 
@@ -83,10 +81,7 @@ namespace OC_OSOutlookAdd_In
 
 
             Logger.Log("call officesigner");
-            result = CallOfficeSigner(paramFile, param.resultfile);
-
-
-            return result;
+            return CallOfficeSigner(paramFile, param.resultfile);
         }
 
 
@@ -166,11 +161,7 @@ namespace OC_OSOutlookAdd_In
 
             // Success is judged by the result file, not the exit code. A missing file makes Length
             // throw; an empty one means signing was cancelled.
-            FileInfo info2 = new FileInfo(resultfile.path);
-
-            var size = info2.Length;
-
-            if(size == 0)
+            if (new FileInfo(resultfile.path).Length == 0)
             {
                 throw new ArgumentException("Signieren abgebrochen!");
             }
